@@ -688,6 +688,4 @@ namespace BelneVel.VarCorr
 	{
 		MessageNumberUnknown = 1,
 	}
-
-	public delegate void InputDoneEventHandler(object sender, InputDoneEventArgs e);
 }
