@@ -540,16 +540,17 @@ namespace BelneVel.KRCModel.Robot.Variables
       internal void Write(string fullName, string value)
       {
          string key = Key(fullName);
+         string text = value.Trim();
          string old;
-         if (value.Trim().Length == 0)
+         if (text.Length == 0)
             throw new KRCException(2, "ValueMissing", fullName);
-         if (this.values.TryGetValue(key, out old) && old == value.Trim())
+         if (this.values.TryGetValue(key, out old) && old == text)
             return;
-         this.values[key] = value.Trim();
+         this.values[key] = text;
          foreach (VariableInfo info in this.Followers.ToArray())
          {
             if (String.Equals(Key(info.Name), key, StringComparison.OrdinalIgnoreCase))
-               info.OnChanged(value.Trim());
+               info.OnChanged(text);
          }
       }
 

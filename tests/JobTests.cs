@@ -95,7 +95,7 @@ namespace BelneVel.VarCorr.Tests
          first.Enter("cbxVarName", "A");
          first.Enter("cbxNewValue", "1");
          first.Enter("cbxDataPath", "/R1/MYPROG");
-         typeof(VarCorr).GetMethod(close == "Dispose" ? "Dispose" : close, Type.EmptyTypes).Invoke(first.Panel, null);
+         typeof(VarCorr).GetMethod(close, Type.EmptyTypes).Invoke(first.Panel, null);
          using (Host next = new Host(true))
          {
             Assert.Equal(new object[] { "A", "B" }, next.Box("cbxVarName").Items.Cast<object>());
