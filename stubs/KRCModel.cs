@@ -515,13 +515,13 @@ namespace BelneVel.KRCModel.Robot.Variables
       public string ShowExpression(string input)
       {
          string expression = input.Substring(1);
-         string values = identifier.Replace(expression, delegate(Match m)
+         string substituted = identifier.Replace(expression, delegate(Match m)
          {
             return Array.IndexOf(keywords, m.Value.ToUpperInvariant()) >= 0 ? m.Value : Read(m.Value);
          });
          try
          {
-            return Convert.ToString(new DataTable().Compute(values.Replace("==", "="), null), CultureInfo.InvariantCulture);
+            return Convert.ToString(new DataTable().Compute(substituted.Replace("==", "="), null), CultureInfo.InvariantCulture);
          }
          catch (Exception)
          {
