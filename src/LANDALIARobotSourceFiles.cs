@@ -229,6 +229,10 @@ namespace BelneVel.VarCorr
          if (t2 != PathType.None)
             return path2;
 
+         // A path1 that ends in its separator, as GetPath returns it, is the path of path1 + path2.
+         if (KRCVariableName.GetPathType(path1 + path2, out p) != PathType.None && p == path1)
+            return path1 + path2;
+
          Match m1 = KRCVariableName.krlVarNameRegex.Match(path1);
          string p1;
          PathType t1 =
@@ -434,6 +438,7 @@ namespace BelneVel.VarCorr
       /// <param name="e"></param>
       protected override void OnParentChanged(System.EventArgs e)
       {
+         base.OnParentChanged(e);
          // read the history
          if (regName == null || regName.Equals(string.Empty))
          {
@@ -534,6 +539,7 @@ namespace BelneVel.VarCorr
             // clears the list.
             Items.Clear();
             Items.AddRange(items);
+            key.Close();
          }
       }
 
@@ -553,6 +559,7 @@ namespace BelneVel.VarCorr
          history = history.Trim(' ', '\t');
          // write the string
          key.SetValue(regName, history);
+         key.Close();
       }
 
       /// <summary>

@@ -486,6 +486,9 @@ namespace BelneVel.VarCorr
 						CleanUp();
 						currentInfo = robot.KRLVariables[varName];
 					}
+					// An unknown variable gives no entry, and nothing is written.
+					if (currentInfo == null)
+						return;
 					// The old value is captured before RawValue is assigned so the log line
 					// records both sides. If ADSValue is null, the empty string is logged as the
 					// old value.

@@ -197,6 +197,7 @@ namespace BelneVel.VarCorr.Tests
          string path;
          Assert.Equal(KRCVariableName.PathType.Krc, KRCVariableName.GetPathType("/R1/MYPROG/COUNTER", out path));
          Assert.Equal("/R1/MYPROG/COUNTER", KRCVariableName.CombineKRCPath("/R1/MYPROG", "COUNTER"));
+         Assert.Equal("/R1/MYPROG/COUNTER", KRCVariableName.CombineKRCPath(KRCVariableName.GetPath("/R1/MYPROG/X"), "COUNTER"));
       }
    }
 }

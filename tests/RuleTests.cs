@@ -82,8 +82,11 @@ namespace BelneVel.VarCorr.Tests
             box.SaveHistory();
             HistoryComboBox again = new HistoryComboBox();
             again.Name = "box";
+            bool parentChanged = false;
+            again.ParentChanged += delegate { parentChanged = true; };
             form.Controls.Remove(box);
             form.Controls.Add(again);
+            Assert.True(parentChanged);
             Assert.Equal(new object[] { "D", "B", "C" }, again.Items.Cast<object>());
          }
       }
