@@ -490,7 +490,7 @@ namespace BelneVel.VarCorr
          }
          // Dots are removed from the joined names. Example: a type name
          // "BelneVel.VarCorr.HistoryComboBox" becomes "BelneVelVarCorrHistoryComboBox".
-         return nameuri.ToString().Replace(".", ""); ;
+         return nameuri.ToString().Replace(".", "");
       }
 
       private string CreateSafeRegistryKey()
@@ -509,7 +509,7 @@ namespace BelneVel.VarCorr
          keyuri.Append('\\');
          // Dots are removed from the whole key path, including any in the company, product or
          // assembly file name.
-         return keyuri.ToString().Replace(".", ""); ;
+         return keyuri.ToString().Replace(".", "");
       }
 
       private void ReadFromRegistry()
@@ -829,7 +829,7 @@ namespace BelneVel.VarCorr
             (uint)id,
             "Varkor",
             id.ToString(),
-            parameter); ;
+            parameter);
       }
 
 

@@ -285,8 +285,7 @@ namespace BelneVel.VarCorr
 		{
 			set
 			{
-				ParamKeyText myValue = value;
-				switch (myValue)
+				switch (value)
 				{
 					case ParamKeyText.VarName:
 						break;
