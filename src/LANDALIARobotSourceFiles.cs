@@ -708,23 +708,23 @@ namespace BelneVel.VarCorr
             // when the dropdown is not open, handle Up, Down and Tab keystrokes
             if (msg.Msg == 0x100)
             {
-               switch (msg.WParam.ToInt32())
+               switch ((System.Windows.Forms.Keys)msg.WParam.ToInt32())
                {
-                  // 39 is the right arrow key, which is passed on unchanged.
-                  case 39:
+                  // The right arrow key is passed on unchanged.
+                  case System.Windows.Forms.Keys.Right:
                      // right arrow key
                      break;
-                  // 40 and 38 are the down and up keys. They open the list instead of moving
-                  // focus, and returning true marks the key as handled.
-                  case 40:
-                  case 38:
+                  // The down and up keys open the list instead of moving focus, and returning true
+                  // marks the key as handled.
+                  case System.Windows.Forms.Keys.Down:
+                  case System.Windows.Forms.Keys.Up:
                      // down/up arrow keys
                      return SetSelection();
 
 
                   // With the list closed, Tab marks a pending completion. The event is then raised
                   // when the text changes or validation runs.
-                  case 9:
+                  case System.Windows.Forms.Keys.Tab:
                      // tab key
                      PendingInputDone(InputDoneEventArgs.ReasonType.TabKey);
                      break;
