@@ -11,7 +11,7 @@ namespace BelneVel.VarCorr.Tests
    public class JobTests
    {
       [Fact]
-      public void Job1_ReturnShowsTheValueOfTheVariableInTheModule()
+      public void ReturnShowsTheValueOfTheVariableInTheModule()
       {
          using (Host host = new Host())
          {
@@ -28,7 +28,7 @@ namespace BelneVel.VarCorr.Tests
       }
 
       [Fact]
-      public void Job2_AWatchFollowsEveryWriterUntilReturnRemovesIt()
+      public void AWatchFollowsEveryWriterUntilReturnRemovesIt()
       {
          using (Host host = new Host())
          {
@@ -47,7 +47,7 @@ namespace BelneVel.VarCorr.Tests
       }
 
       [Fact]
-      public void Job3_ANewValueIsWrittenShownAndLogged()
+      public void ANewValueIsWrittenShownAndLogged()
       {
          using (Host host = new Host())
          {
@@ -61,7 +61,7 @@ namespace BelneVel.VarCorr.Tests
       }
 
       [Fact]
-      public void Job4_SpecialInputShowsMessageTextsEvaluatesAndClears()
+      public void SpecialInputShowsMessageTextsEvaluatesAndClears()
       {
          using (Host host = new Host())
          {
@@ -87,7 +87,7 @@ namespace BelneVel.VarCorr.Tests
       [InlineData("Cancel")]
       [InlineData("Disconnect")]
       [InlineData("Dispose")]
-      public void Job5_TheListsAreSavedAndBackOnTheNextStart(string close)
+      public void TheListsAreSavedAndBackOnTheNextStart(string close)
       {
          Host first = new Host();
          first.Enter("cbxVarName", "A");
@@ -106,7 +106,7 @@ namespace BelneVel.VarCorr.Tests
       }
 
       [Fact]
-      public void Job5_TheParamKeyAndTheArrowsStepThroughTheFocusedList()
+      public void TheParamKeyAndTheArrowsStepThroughTheFocusedList()
       {
          using (Host host = new Host())
          {
@@ -118,7 +118,7 @@ namespace BelneVel.VarCorr.Tests
             host.Panel.PressParamKey(4, false);
             Assert.Equal("B", host.Box("cbxVarName").Text);
 
-            Message down = Message.Create(host.Box("cbxVarName").Handle, 0x100, (IntPtr)40, IntPtr.Zero);
+            Message down = Message.Create(host.Box("cbxVarName").Handle, 0x100, (IntPtr)(int)Keys.Down, IntPtr.Zero);
             Assert.True(host.Box("cbxVarName").PreProcessMessage(ref down));
             Assert.True(host.Box("cbxVarName").DroppedDown);
             host.Box("cbxVarName").DroppedDown = false;
@@ -126,7 +126,7 @@ namespace BelneVel.VarCorr.Tests
       }
 
       [Fact]
-      public void Job6_TheModuleBoxFollowsTheProgramPointer()
+      public void TheModuleBoxFollowsTheProgramPointer()
       {
          using (Host host = new Host())
          {
@@ -138,7 +138,7 @@ namespace BelneVel.VarCorr.Tests
       }
 
       [Fact]
-      public void Job7_SoftkeysSelectTheBoxesAndShowTheHiddenPanel()
+      public void SoftkeysSelectTheBoxesAndShowTheHiddenPanel()
       {
          using (Host host = new Host())
          {
@@ -154,7 +154,7 @@ namespace BelneVel.VarCorr.Tests
       }
 
       [Fact]
-      public void Job8_TitleAndLabelsComeFromTheLanguageDatabase()
+      public void TitleAndLabelsComeFromTheLanguageDatabase()
       {
          using (Host host = new Host())
          {
@@ -167,7 +167,7 @@ namespace BelneVel.VarCorr.Tests
       }
 
       [Fact]
-      public void Job9_ShowingReloadsTheVariableAndHidingOrCancellingClears()
+      public void ShowingReloadsTheVariableAndHidingOrCancellingClears()
       {
          using (Host host = new Host())
          {
@@ -188,7 +188,7 @@ namespace BelneVel.VarCorr.Tests
       }
 
       [Fact]
-      public void Job10_KRCVariableNameSplitsAndCombinesNames()
+      public void KRCVariableNameSplitsAndCombinesNames()
       {
          Assert.True(KRCVariableName.IsValidName("/R1/MYPROG/COUNTER"));
          Assert.Equal("COUNTER", KRCVariableName.GetName("/R1/MYPROG/COUNTER"));
